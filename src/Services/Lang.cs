@@ -53,6 +53,8 @@ namespace AtlasGenerator.Services
         public string Open => Get("Open", "باز کردن");
         public string Save => Get("Save", "ذخیره");
         public string AddSprites => Get("Add Sprites", "افزودن اسپرایت");
+        public string AddFolder => Get("Add Folder", "افزودن پوشه");
+        public string Generate => Get("Generate", "ساختن اطلس");
         public string SpriteList => Get("Sprite List", "لیست اسپرایت\u200Cها");
         public string AtlasPreview => Get("Atlas Preview", "پیش\u200Cنمایش اطلس");
         public string Properties => Get("Properties", "ویژگی\u200Cها");
@@ -92,6 +94,10 @@ namespace AtlasGenerator.Services
         public string About => Get("About", "درباره");
         public string Version => Get("Version 2.0 - AvaloniaUI", "نسخه ۲.۰ - AvaloniaUI");
         public string Close => Get("Close", "بستن");
+        public string Tips => Get("Tips", "راهنما");
+        public string TipsText => Get(
+            "Add PNG sprites or a folder of them, then press Generate to pack them into one atlas. Drag the preview to pan, use the wheel to zoom, and double-click a sprite to find it in the atlas.",
+            "اسپرایت‌های PNG یا پوشه‌ای از آن‌ها را اضافه کنید و سپس ساختن اطلس را بزنید تا همه در یک اطلس چیده شوند. برای جابه‌جایی پیش‌نمایش آن را بکشید، با چرخ ماوس بزرگ‌نمایی کنید و با دوبار کلیک روی یک اسپرایت جای آن را در اطلس ببینید.");
 
         /// <summary>
         /// Any language other than Persian gets the English text.
