@@ -235,5 +235,5 @@ public partial class MainViewModel : ObservableObject
     private void SetEnglish() => Loc.CurrentLanguage = Language.English;
 
     [RelayCommand]
-    private void SetArabic() => Loc.CurrentLanguage = Language.Persian;
+    private void SetPersian() => Loc.CurrentLanguage = Language.Persian;
 }

@@ -19,14 +19,14 @@ public class LanguageTests
         var changed = new List<string?>();
         vm.Loc.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
 
-        vm.SetArabicCommand.Execute(null);
+        vm.SetPersianCommand.Execute(null);
         Assert.True(vm.Loc.IsPersian);
         Assert.Equal("تولیدکننده اطلس", window.Title);
         Assert.Equal(FlowDirection.RightToLeft, window.FlowDirection);
         Assert.Equal(["CurrentLanguage", "IsPersian", "FlowDirection", ""], changed);
 
         changed.Clear();
-        vm.SetArabicCommand.Execute(null);
+        vm.SetPersianCommand.Execute(null);
         Assert.Empty(changed);
 
         vm.SetEnglishCommand.Execute(null);
