@@ -26,7 +26,7 @@ public partial class MainViewModel : ObservableObject
     /// <summary>
     /// One zoom step, the same as one wheel step.
     /// </summary>
-    private const double ZoomStep = 1.15;
+    public const double ZoomStep = 1.15;
 
     [ObservableProperty] private SpriteItem? _selectedSprite;
     [ObservableProperty] private string _atlasDimensions = "0 × 0";

@@ -13,6 +13,7 @@ public partial class MainWindow : Window
     // Pan + zoom state
     private const double MinZoom = MainViewModel.MinZoom;
     private const double MaxZoom = MainViewModel.MaxZoom;
+    private const double ZoomStep = MainViewModel.ZoomStep;
 
     private bool _panning;
     private Avalonia.Point _panStart;
@@ -88,16 +89,13 @@ public partial class MainWindow : Window
         double dy = _panStart.Y - pos.Y;
 
         // The offsets are in the same screen pixels as the pointer's movement, at every zoom.
-        double correctedDx = dx;
-        double correctedDy = dy;
-
         // Max applies last, so content smaller than the viewport pins the offset at 0.
         PreviewScroll.Offset = PreviewScroll.Offset.WithX(Math.Max(0, Math.Min(
             PreviewScroll.Extent.Width  - PreviewScroll.Viewport.Width,
-            _panHOrigin + correctedDx)));
+            _panHOrigin + dx)));
         PreviewScroll.Offset = PreviewScroll.Offset.WithY(Math.Max(0, Math.Min(
             PreviewScroll.Extent.Height - PreviewScroll.Viewport.Height,
-            _panVOrigin + correctedDy)));
+            _panVOrigin + dy)));
     }
 
     private void OnPreviewPointerReleased(object? sender, PointerReleasedEventArgs e)
@@ -108,7 +106,7 @@ public partial class MainWindow : Window
     private void OnPreviewPointerWheelChanged(object? sender, PointerWheelEventArgs e)
     {
         var pos   = e.GetPosition(PreviewScroll);
-        double delta = e.Delta.Y > 0 ? 1.15 : (1.0 / 1.15);
+        double delta = e.Delta.Y > 0 ? ZoomStep : (1.0 / ZoomStep);
         // Each wheel step multiplies or divides zoom by 1.15 within 5–400%: 1.0 → 1.15 → 1.3225.
         double ns    = Math.Clamp(_vm.Scale * delta, MinZoom, MaxZoom);
 
